@@ -130,9 +130,16 @@ namespace Unity.Netcode
 		internal void Send(ulong clientId, string name, byte[] payload)
 		{
 			BinaryWriter writer = peers[clientId];
-			writer.Write(name);
-			writer.Write(payload.Length);
-			writer.Write(payload);
+			try
+			{
+				writer.Write(name);
+				writer.Write(payload.Length);
+				writer.Write(payload);
+			}
+			catch (IOException)
+			{
+				// As in Netcode, a peer that has gone is told by its disconnect, not by a failed send.
+			}
 		}
 	}
 
