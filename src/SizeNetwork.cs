@@ -132,10 +132,7 @@ internal static class SizeNetwork
 		}
 		foreach (ulong client in clients)
 		{
-			if (client != NetworkManager.ServerClientId)
-			{
-				Messaging.SendNamedMessage(SizesMessage, client, writer);
-			}
+			Messaging.SendNamedMessage(SizesMessage, client, writer);
 		}
 	}
 

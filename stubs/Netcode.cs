@@ -161,8 +161,14 @@ namespace Unity.Netcode
 			handlers[name] = callback;
 		}
 
+		// As in Netcode, a host's message to itself is handled at once.
 		public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream)
 		{
+			if (clientId == networkManager.LocalClientId)
+			{
+				Receive(clientId, messageName, messageStream.Buffer.ToArray());
+				return;
+			}
 			networkManager.Send(clientId, messageName, messageStream.Buffer.ToArray());
 		}
 
