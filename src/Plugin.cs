@@ -5,11 +5,7 @@ using HarmonyLib;
 
 namespace UFOSize;
 
-/// <summary>
-/// The name and version literals here and in the log line duplicate Name and Version; keep them in
-/// step.
-/// </summary>
-[BepInPlugin(Guid, "UFO Size", "1.0.1")]
+[BepInPlugin(Guid, Name, Version)]
 public class Plugin : BaseUnityPlugin
 {
 	public const string Guid = "UFO.Size";
@@ -53,6 +49,6 @@ public class Plugin : BaseUnityPlugin
 		VoicePitch = Config.Bind("Effects", "VoicePitch", defaultValue: true, "Smaller players sound higher, bigger players lower.");
 		// Applies every [HarmonyPatch] class in this assembly, using Guid as the Harmony id.
 		new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
-		Log.LogInfo("UFO Size 1.0.1 loaded.");
+		Log.LogInfo(Name + " " + Version + " loaded.");
 	}
 }
