@@ -12,7 +12,7 @@ internal static class SizeCommand
 {
 	private const string Command = "/size";
 
-	private static readonly MethodInfo AddChatMessage = AccessTools.Method(typeof(HUDManager), "AddChatMessage", null, null);
+	private static readonly MethodInfo AddChatMessage = AccessTools.Method(typeof(HUDManager), "AddChatMessage");
 
 	internal static bool TryHandle(string text)
 	{
@@ -21,17 +21,17 @@ internal static class SizeCommand
 			return false;
 		}
 		string trimmed = text.Trim();
-		if (!trimmed.StartsWith("/size", StringComparison.OrdinalIgnoreCase))
+		if (!trimmed.StartsWith(Command, StringComparison.OrdinalIgnoreCase))
 		{
 			return false;
 		}
 		// Rejects words such as "/sizes", so other commands that share this prefix are passed
 		// through.
-		if (trimmed.Length > "/size".Length && !char.IsWhiteSpace(trimmed["/size".Length]))
+		if (trimmed.Length > Command.Length && !char.IsWhiteSpace(trimmed[Command.Length]))
 		{
 			return false;
 		}
-		Execute(trimmed.Substring("/size".Length).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+		Execute(trimmed.Substring(Command.Length).Split(' ', StringSplitOptions.RemoveEmptyEntries));
 		return true;
 	}
 
@@ -86,7 +86,7 @@ internal static class SizeCommand
 		}
 		if (targets.Count > 1 && !IsAll(name))
 		{
-			Print("Multiple players match: " + string.Join(", ", targets.ConvertAll((PlayerControllerB p) => p.playerUsername)));
+			Print("Multiple players match: " + string.Join(", ", targets.ConvertAll(p => p.playerUsername)));
 			return;
 		}
 		foreach (PlayerControllerB player in targets)
@@ -110,8 +110,7 @@ internal static class SizeCommand
 	private static List<PlayerControllerB> FindPlayers(string name)
 	{
 		List<PlayerControllerB> list = new List<PlayerControllerB>();
-		PlayerControllerB[] allPlayerScripts = StartOfRound.Instance.allPlayerScripts;
-		foreach (PlayerControllerB player in allPlayerScripts)
+		foreach (PlayerControllerB player in StartOfRound.Instance.allPlayerScripts)
 		{
 			// Dead players stay targetable; slots that are neither controlled nor dead are
 			// skipped.
@@ -126,14 +125,14 @@ internal static class SizeCommand
 		}
 		// Tiers run exact, then prefix, then substring, and the first non-empty tier wins, so an
 		// exact "Al" beats "Alex".
-		List<PlayerControllerB> results = list.FindAll((PlayerControllerB p) => string.Equals(p.playerUsername, name, StringComparison.OrdinalIgnoreCase));
+		List<PlayerControllerB> results = list.FindAll(p => string.Equals(p.playerUsername, name, StringComparison.OrdinalIgnoreCase));
 		if (results.Count == 0)
 		{
-			results = list.FindAll((PlayerControllerB p) => p.playerUsername != null && p.playerUsername.StartsWith(name, StringComparison.OrdinalIgnoreCase));
+			results = list.FindAll(p => p.playerUsername != null && p.playerUsername.StartsWith(name, StringComparison.OrdinalIgnoreCase));
 		}
 		if (results.Count == 0)
 		{
-			results = list.FindAll((PlayerControllerB p) => p.playerUsername != null && p.playerUsername.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
+			results = list.FindAll(p => p.playerUsername != null && p.playerUsername.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0);
 		}
 		return results;
 	}
@@ -149,7 +148,7 @@ internal static class SizeCommand
 		bool percent = value.EndsWith("%");
 		// Accepts "150%" (becomes 1.5), "2x" and "0,5". Both suffix characters are trimmed in any
 		// order.
-		value = value.TrimEnd(new char[2] { '%', 'x' }).Replace(',', '.');
+		value = value.TrimEnd('%', 'x').Replace(',', '.');
 		// Zero, negative, NaN and infinite values are rejected. "reset" and "normal" return 1.
 		if (!float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out size) || float.IsNaN(size) || float.IsInfinity(size) || size <= 0f)
 		{
@@ -179,7 +178,7 @@ internal static class SizeCommand
 		{
 			// This array must match AddChatMessage's parameter list; a count mismatch makes Invoke
 			// throw.
-			AddChatMessage.Invoke(hud, new object[4] { text, "", -1, false });
+			AddChatMessage.Invoke(hud, new object[] { text, "", -1, false });
 		}
 	}
 }
