@@ -58,7 +58,7 @@ internal class SizeController : MonoBehaviour
 			return 1f;
 		}
 		SizeController controller = player.GetComponent<SizeController>();
-		return ((controller != null) ? controller.Current : 1f);
+		return controller != null ? controller.Current : 1f;
 	}
 
 	private bool InTerminal
@@ -108,14 +108,14 @@ internal class SizeController : MonoBehaviour
 			return;
 		}
 		float goal = Goal;
-		if (Mathf.Abs(Current - goal) > 0.002f)
+		if (Mathf.Abs(Current - goal) > Epsilon)
 		{
 			// Frame-rate independent approach. At speed 6 and 60 fps, each frame covers about 9.5%
 			// of the remaining gap.
 			float progress = 1f - Mathf.Exp(-Plugin.TransitionSpeed.Value * Time.deltaTime);
 			float next = Mathf.Lerp(Current, goal, progress);
 			// Snapping within 0.002 ends the approach instead of nearing the goal forever.
-			Apply((Mathf.Abs(next - goal) <= 0.002f) ? goal : next);
+			Apply(Mathf.Abs(next - goal) <= Epsilon ? goal : next);
 		}
 		else if (captured && base.transform.localScale != Vector3.one * Current)
 		{
@@ -130,7 +130,7 @@ internal class SizeController : MonoBehaviour
 		if (!captured)
 		{
 			captured = true;
-			baseStepOffset = ((Player.thisController != null) ? Player.thisController.stepOffset : 0f);
+			baseStepOffset = Player.thisController != null ? Player.thisController.stepOffset : 0f;
 		}
 	}
 
@@ -139,7 +139,7 @@ internal class SizeController : MonoBehaviour
 		if (!capturedLocal)
 		{
 			capturedLocal = true;
-			baseNearClip = ((Player.gameplayCamera != null) ? Player.gameplayCamera.nearClipPlane : 0.01f);
+			baseNearClip = Player.gameplayCamera != null ? Player.gameplayCamera.nearClipPlane : 0.01f;
 			baseGrabDistance = Player.grabDistance;
 			// The visor or arms under the player transform already inherit its scale, so they are
 			// scaled only when outside it.
@@ -182,7 +182,7 @@ internal class SizeController : MonoBehaviour
 		}
 		// Reach only grows: 1.5x gives 1.5 times base reach, and anything below 1x keeps base
 		// reach.
-		Player.grabDistance = (Plugin.ScaleReach.Value ? (baseGrabDistance * Mathf.Max(1f, size)) : baseGrabDistance);
+		Player.grabDistance = Plugin.ScaleReach.Value ? baseGrabDistance * Mathf.Max(1f, size) : baseGrabDistance;
 		if (scaleVisor)
 		{
 			Player.localVisor.localScale = baseVisorScale * size;
