@@ -58,9 +58,9 @@ internal static class HeldItems
                 ToRestore.Add(item);
             }
         }
-        foreach (GrabbableObject item2 in ToRestore)
+        foreach (GrabbableObject item in ToRestore)
         {
-            Restore(item2);
+            Restore(item);
         }
         ToRestore.Clear();
     }
