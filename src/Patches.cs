@@ -28,8 +28,7 @@ internal static class Patches
 	{
 		SizeNetwork.Register();
 		// Only clients announce themselves; the host never sends a hello.
-		bool isClient = NetworkManager.Singleton != null && !NetworkManager.Singleton.IsServer;
-		if (isClient)
+		if (NetworkManager.Singleton != null && !NetworkManager.Singleton.IsServer)
 		{
 			SizeNetwork.SendHello();
 		}
@@ -62,7 +61,7 @@ internal static class Patches
 		float size = SizeController.SizeOf(__instance);
 		// Only the local player's first-person arms are moved, and only when resized. The offset
 		// scales with size: -0.5 at 1x, -0.25 at 0.5x.
-		if (!(Mathf.Abs(size - 1f) < 0.001f) && !__instance.inSpecialInteractAnimation && !(__instance.localArmsTransform == null))
+		if (Mathf.Abs(size - 1f) >= 0.001f && !__instance.inSpecialInteractAnimation && __instance.localArmsTransform != null)
 		{
 			if (__instance.localArmsMatchCamera)
 			{
@@ -75,9 +74,6 @@ internal static class Patches
 		}
 	}
 
-	/// <summary>
-	/// The raycast below passes this same value as a literal; keep the two equal.
-	/// </summary>
 	private const int WalkableSurfacesNoPlayersMask = 1342179585;
 
 	[HarmonyPatch(typeof(PlayerControllerB), "RaycastSpectateCameraAroundPivot")]
@@ -85,28 +81,28 @@ internal static class Patches
 	private static void SpectateCameraPostfix(PlayerControllerB __instance)
 	{
 		PlayerControllerB target = __instance.spectatedPlayerScript;
-		if (!(__instance.isInGameOverAnimation > 0f) && !(target == null) && !target.isPlayerDead)
+		if (__instance.isInGameOverAnimation <= 0f && target != null && !target.isPlayerDead)
 		{
 			float size = SizeController.SizeOf(target);
 			Camera spectateCamera = (StartOfRound.Instance != null) ? StartOfRound.Instance.spectateCamera : null;
-			if (!(Mathf.Abs(size - 1f) < 0.01f) && !(spectateCamera == null))
+			if (Mathf.Abs(size - 1f) >= 0.01f && spectateCamera != null)
 			{
 				Transform pivot = __instance.spectateCameraPivot;
-				Vector3 direction = spectateCamera.transform.position - pivot.position;
+				Vector3 offset = spectateCamera.transform.position - pivot.position;
 				// If the camera sits on the pivot, the zero vector cannot be normalized, so it
 				// falls back to behind the pivot.
-				Vector3 direction2 = (direction.sqrMagnitude > 0.0001f) ? direction.normalized : (-pivot.forward);
+				Vector3 direction = offset.sqrMagnitude > 0.0001f ? offset.normalized : -pivot.forward;
 				// Orbit distance and pivot height scale with the spectated player's size: a 2x
 				// target doubles both.
-				float distance = direction.magnitude * size;
+				float distance = offset.magnitude * size;
 				pivot.position = target.lowerSpine.position + Vector3.up * (0.7f * size);
-				if (Physics.Raycast(pivot.position, direction2, out RaycastHit hit, distance + 0.1f * size, 1342179585, QueryTriggerInteraction.Ignore))
+				if (Physics.Raycast(pivot.position, direction, out RaycastHit hit, distance + 0.1f * size, WalkableSurfacesNoPlayersMask, QueryTriggerInteraction.Ignore))
 				{
 					// Pulls the camera in front of the hit. The margin shrinks only for small
 					// targets, and the distance never drops below 0.05.
 					distance = Mathf.Max(0.05f, hit.distance - 0.25f * Mathf.Min(size, 1f));
 				}
-				spectateCamera.transform.position = pivot.position + direction2 * distance;
+				spectateCamera.transform.position = pivot.position + direction * distance;
 				spectateCamera.transform.LookAt(pivot);
 			}
 		}
@@ -160,7 +156,7 @@ internal static class Patches
 			// Example: listener 1x, speaker 0.5x gives 2^0.25 ≈ 1.19. Speaker 2x gives ≈0.84,
 			// clamped to 0.85.
 			float factor = Mathf.Clamp(Mathf.Pow(localSize / playerSize, 0.25f), 0.85f, 1.25f);
-			if (!(Mathf.Abs(factor - 1f) < 0.001f))
+			if (Mathf.Abs(factor - 1f) >= 0.001f)
 			{
 				if (__state == null)
 				{
