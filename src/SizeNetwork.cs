@@ -35,10 +35,10 @@ internal static class SizeNetwork
 	internal static void Register()
 	{
 		hostAnswered = false;
-		Messaging.RegisterNamedMessageHandler(HelloMessage, (ulong sender, FastBufferReader reader) => SendSizes(new ulong[1] { sender }, instant: true, StartOfRound.Instance.allPlayerScripts));
+		Messaging.RegisterNamedMessageHandler(HelloMessage, (sender, reader) => SendSizes(new[] { sender }, instant: true, StartOfRound.Instance.allPlayerScripts));
 		Messaging.RegisterNamedMessageHandler(RequestMessage, OnRequest);
 		Messaging.RegisterNamedMessageHandler(SizesMessage, OnSizes);
-		Messaging.RegisterNamedMessageHandler(RefusedMessage, (ulong sender, FastBufferReader reader) =>
+		Messaging.RegisterNamedMessageHandler(RefusedMessage, (sender, reader) =>
 		{
 			reader.ReadValueSafe(out string text);
 			SizeCommand.Print(text);
